@@ -88,16 +88,7 @@ namespace Verse
         {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type[] types;
-                try
-                {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types.Where(t => t != null).ToArray();
-                }
-                foreach (Type type in types.Where(t => t.IsDefined(typeof(StaticConstructorOnStartup), false)))
+                foreach (Type type in assembly.GetTypes().Where(t => t.IsDefined(typeof(StaticConstructorOnStartup), false)))
                     RuntimeHelpers.RunClassConstructor(type.TypeHandle);
             }
         }
