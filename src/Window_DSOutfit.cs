@@ -235,9 +235,11 @@ namespace DSOutfit
 		}
 
 		/// <summary>
-		/// Static, so it outlives this window; -1 means no id is cached yet.
+		/// Static, so it outlives this window; -1 means no id is cached yet. The id holds only for the game it was taken in.
 		/// </summary>
 		private static int lastNakedPolicyId = -1;
+
+		private static Game lastNakedPolicyGame;
 
 		private ApparelPolicy GetOrCreateNakedPolicy()
 		{
@@ -245,7 +247,7 @@ namespace DSOutfit
 			
 			// Tries the cached id, then the fixed label, and only then makes a new outfit, so
 			// repeated clicks reuse one policy.
-			if (lastNakedPolicyId != -1)
+			if (lastNakedPolicyId != -1 && lastNakedPolicyGame == Current.Game)
 			{
 				var cached = db.AllOutfits.FirstOrDefault(p => p.id == lastNakedPolicyId);
 				if (cached != null) return cached;
@@ -255,6 +257,7 @@ namespace DSOutfit
 			if (existing != null) 
 			{
 				lastNakedPolicyId = existing.id;
+				lastNakedPolicyGame = Current.Game;
 				return existing;
 			}
 
@@ -263,6 +266,7 @@ namespace DSOutfit
 			newPolicy.filter.SetDisallowAll(null, null);
 			
 			lastNakedPolicyId = newPolicy.id;
+			lastNakedPolicyGame = Current.Game;
 			return newPolicy;
 		}
 	}

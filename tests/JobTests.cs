@@ -59,6 +59,11 @@ namespace DSOutfit.Tests
                 Assert.Equal(pawn.apparel.WornApparel, pawn.outfits.forcedHandler.ForcedApparel);
             }
             Assert.Equal("PositiveEvent: 已让 4 名殖民者裸体并锁定装备。", Messages.Sent.Single());
+            Screen.OpenMainWindow();
+            ApparelPolicy other = Current.Game.outfitDatabase.MakeNewOutfit();
+            Screen.Click("[改什么改？全部裸着]");
+            Assert.True(other.filter.Allows(Screen.Def("pants")));
+            Assert.NotSame(other, Screen.Policy("这么爱穿就别穿了"));
         }
 
         [Fact]
