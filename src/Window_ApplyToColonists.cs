@@ -110,8 +110,8 @@ namespace DSOutfit
             }
             TooltipHandler.TipRegion(presetRect, "点击一键预设所有殖民者服装方案（仅对打√的生效）");
 
-            Rect buttonCancelRect = new Rect(topRect.xMax - 210f, topRect.y, 90f, 30f);
-            if (Widgets.ButtonText(buttonCancelRect, "全不选"))
+            Rect deselectAllRect = new Rect(topRect.xMax - 210f, topRect.y, 90f, 30f);
+            if (Widgets.ButtonText(deselectAllRect, "全不选"))
             {
                 // Walks colonists rather than filteredColonists, so pawns hidden by the search are
                 // unchecked too.
@@ -195,14 +195,14 @@ namespace DSOutfit
 
             Widgets.EndScrollView();
 
-            Rect cancelBtnRect = new Rect(contentRect.x, contentRect.yMax - 40f, contentRect.width, 35f);
-            Rect localCancelRect = new Rect(cancelBtnRect.x, cancelBtnRect.y, 100f, 35f);
-            if (Widgets.ButtonText(localCancelRect, "取消"))
+            Rect bottomRect = new Rect(contentRect.x, contentRect.yMax - 40f, contentRect.width, 35f);
+            Rect cancelButtonRect = new Rect(bottomRect.x, bottomRect.y, 100f, 35f);
+            if (Widgets.ButtonText(cancelButtonRect, "取消"))
             {
                 Close();
             }
 
-            Rect applyBtnRect = new Rect(cancelBtnRect.xMax - 100f, cancelBtnRect.y, 100f, 35f);
+            Rect applyBtnRect = new Rect(bottomRect.xMax - 100f, bottomRect.y, 100f, 35f);
             // Applies the preset to checked colonists, then closes even if the preset check fails.
             if (Widgets.ButtonText(applyBtnRect, "完事"))
             {

@@ -98,17 +98,17 @@ namespace DSOutfit
                 GUI.color = Color.white;
             }
 
-            Rect enableAllRect = new Rect(topRect.xMax - 210f, topRect.y, 90f, 30f);
-            // The button placed at enableAllRect unchecks every policy, and the one at
-            // disableAllRect checks every policy.
-            if (Widgets.ButtonText(enableAllRect, "禁止全部"))
+            Rect deselectAllRect = new Rect(topRect.xMax - 210f, topRect.y, 90f, 30f);
+            // The button placed at deselectAllRect unchecks every policy, and the one at
+            // selectAllRect checks every policy.
+            if (Widgets.ButtonText(deselectAllRect, "禁止全部"))
             {
                 foreach (var policy in allPolicies)
                     selected[policy] = false;
             }
 
-            Rect disableAllRect = new Rect(topRect.xMax - 110f, topRect.y, 90f, 30f);
-            if (Widgets.ButtonText(disableAllRect, "允许全部"))
+            Rect selectAllRect = new Rect(topRect.xMax - 110f, topRect.y, 90f, 30f);
+            if (Widgets.ButtonText(selectAllRect, "允许全部"))
             {
                 foreach (var policy in allPolicies)
                     selected[policy] = true;
