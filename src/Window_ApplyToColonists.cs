@@ -214,13 +214,11 @@ namespace DSOutfit
         private void ShowPresetFloatMenu()
         {
             List<FloatMenuOption> options = new List<FloatMenuOption>();
-            var policies = Current.Game.outfitDatabase.AllOutfits;
-            foreach (var outfit in policies)
+            foreach (var outfit in Current.Game.outfitDatabase.AllOutfits)
             {
-                string label = outfit.label;
                 // Each option's closure captures its own loop variable, so every option holds its
                 // own policy.
-                options.Add(new FloatMenuOption(label, () =>
+                options.Add(new FloatMenuOption(outfit.label, () =>
                 {
                     // Checks again at click time, since the policy may have been removed after the
                     // menu opened.
@@ -248,11 +246,9 @@ namespace DSOutfit
         private void ShowSingleFloatMenu(Pawn pawn)
         {
             List<FloatMenuOption> options = new List<FloatMenuOption>();
-            var policies = Current.Game.outfitDatabase.AllOutfits;
-            foreach (var outfit in policies)
+            foreach (var outfit in Current.Game.outfitDatabase.AllOutfits)
             {
-                string label = outfit.label;
-                options.Add(new FloatMenuOption(label, () =>
+                options.Add(new FloatMenuOption(outfit.label, () =>
                 {
                     // Changes only this pawn, whether or not it is checked.
                     pawn.outfits.CurrentApparelPolicy = outfit;
